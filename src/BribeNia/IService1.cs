@@ -96,7 +96,7 @@ namespace BribeNia
         public string SearchOperator { get; set; }
     }
 
-    public class SearchRequest_1
+    public class SearchRequest
     {
         public string CategoryID { get; set; }
         public object DocumentID { get; set; }
@@ -152,6 +152,33 @@ namespace BribeNia
         public string FileName { get; set; }
         public object ByteArray { get; set; }
         public string Description { get; set; }
-        public List<DataClassParam> DataClassParam { get; set; }
+        public List<DataClassParam_2> DataClassParam { get; set; }
+    }
+
+    public class SearchReq
+    {
+        public List<SearchRequest> SearchRequest { get; set; }
+        public string SourceSystemName { get; set; }
+        public string SearchOperator { get; set; }
+    }
+
+    public class SearchReq_Resp
+    {
+        public List<UploadResponse> SearchResponse { get; set; }
+    }
+
+    public class DownloadReq
+    {
+        public string SourceSystemName { get; set; }
+        public string DocumentIndex { get; set; }
+    }
+
+    public class DownloadResp
+    {
+        public string DocumentIndex { get; set; }
+        public string FileName { get; set; }
+        public string ByteArray { get; set; }
+        public string Status { get; set; }
+        public List<Error_2> Error { get; set; }
     }
 }

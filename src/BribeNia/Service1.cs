@@ -26,7 +26,7 @@ namespace BribeNia
             htInsertLog.Add("@RequestUri", "https://esb.example/OmniDocs/Service1.svc/searchRequest");
             htInsertLog.Add("@RequestMessage", JsonConvert.SerializeObject(value));
             int id = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htInsertLog);
-            string url = "https://api.example/OmniDocs/OmniDocsSearch";
+            string url = System.Configuration.ConfigurationManager.AppSettings["OmniDocsApi"] + "OmniDocsSearch";
             System.ServiceModel.Web.IncomingWebRequestContext request = WebOperationContext.Current.IncomingRequest;
             WebHeaderCollection headers = request.Headers;
             string username = "<USERNAME>";
@@ -53,7 +53,7 @@ namespace BribeNia
             htInsertLog.Add("@RequestUri", "https://esb.example/OmniDocs/Service1.svc/downloadRequest");
             htInsertLog.Add("@RequestMessage", JsonConvert.SerializeObject(downloadReq));
             int id = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htInsertLog);
-            string url = "https://api.example/OmniDocs/OmniDocsDownload";
+            string url = System.Configuration.ConfigurationManager.AppSettings["OmniDocsApi"] + "OmniDocsDownload";
             System.ServiceModel.Web.IncomingWebRequestContext request = WebOperationContext.Current.IncomingRequest;
             WebHeaderCollection headers = request.Headers;
             string username = "<USERNAME>";
@@ -72,7 +72,7 @@ namespace BribeNia
 
         public UploadResp uploadRequest(UploadReq uploadReq)
         {
-            string url = "https://api.example/OmniDocs/OmniUploadAPI";
+            string url = System.Configuration.ConfigurationManager.AppSettings["OmniDocsApi"] + "OmniUploadAPI";
             System.ServiceModel.Web.IncomingWebRequestContext request = WebOperationContext.Current.IncomingRequest;
             WebHeaderCollection headers = request.Headers;
             string username = "<USERNAME>";
