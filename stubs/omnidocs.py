@@ -12,11 +12,15 @@ from urllib.parse import urlparse
 documents = {}
 
 
+def described(entry):
+    return {"CategoryId": entry.get("CategoryID"), "DocumentId": entry.get("DocumentID"),
+            "ReferenceId": entry.get("ReferenceID"), "FileName": entry.get("FileName")}
+
+
 def upload(req):
     answers = []
     for entry in req.get("UploadRequest") or []:
-        answer = {"CategoryId": entry.get("CategoryID"), "DocumentId": entry.get("DocumentID"),
-                  "ReferenceId": entry.get("ReferenceID"), "FileName": entry.get("FileName")}
+        answer = described(entry)
         try:
             base64.b64decode(entry.get("ByteArray") or "", validate=True)
         except binascii.Error:
@@ -40,8 +44,7 @@ def matches(document, entry, operator):
 
 def search(req):
     operator = (req.get("SearchOperator") or "AND").upper()
-    found = [{"DocumentIndex": index, "CategoryId": doc.get("CategoryID"), "DocumentId": doc.get("DocumentID"),
-              "ReferenceId": doc.get("ReferenceID"), "FileName": doc.get("FileName"), "Status": "Success"}
+    found = [dict(described(doc), DocumentIndex=index, Status="Success")
              for index, doc in documents.items()
              if any(matches(doc, entry, operator) for entry in req.get("SearchRequest") or [])]
     return 200, {"SearchResponse": found}
