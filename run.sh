@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # ./run.sh test | start: installs what is missing, starts MariaDB, loads the schema and builds;
-# then runs the tests against the service, or starts the OmniDocs stand-in and the service.
+# then runs the tests against the service (the last with the stand-in stopped), or starts the OmniDocs
+# stand-in and the service.
 set -e
 cd "$(dirname "$0")"
 if ! dpkg -s mono-devel mariadb-server >/dev/null 2>&1; then
@@ -18,7 +19,9 @@ case "$1" in
   test)
     mono src/BribeNia/bin/Debug/net48/BribeNia.exe &
     for i in $(seq 60); do (exec 3<>/dev/tcp/localhost/8080) 2>/dev/null && break; sleep 1; done
-    dotnet test tests ;;
+    dotnet test tests --filter 'FullyQualifiedName!~UnreachableApiGivesItsErrorAndIsLogged'
+    kill %1 && wait %1 || true
+    dotnet test tests --no-build --filter 'FullyQualifiedName~UnreachableApiGivesItsErrorAndIsLogged' ;;
   *)
     echo "usage: ./run.sh test | start" >&2; exit 2 ;;
 esac

@@ -113,5 +113,20 @@ namespace BribeNia.Tests
             Assert.EndsWith("/downloadRequest", log[0]);
             Assert.Equal((string)answer["Error"][0]["Description"], (string)JsonNode.Parse(log[2])["Error"][0]["Description"]);
         }
+
+        // ./run.sh test runs this one alone, after it has stopped the OmniDocs stand-in.
+        [Fact]
+        public void UnreachableApiGivesItsErrorAndIsLogged()
+        {
+            string searchError = (string)Search("A")[0]["Error"][0]["Description"];
+            Assert.False(string.IsNullOrEmpty(searchError));
+            Assert.Equal(searchError, LoggedCall()[2]);
+
+            JsonNode downloaded = Download(mark);
+            Assert.Equal(searchError, (string)downloaded["Error"][0]["Description"]);
+            Assert.Equal(searchError, LoggedCall()[2]);
+
+            Assert.Equal(searchError, (string)Upload("aGVsbG8=", "d29ybGQ=")[0]["Error"][0]["Description"]);
+        }
     }
 }

@@ -35,7 +35,17 @@ namespace BribeNia
             SearchReq_Resp Boolresp = new SearchReq_Resp();
             string status = string.Empty;
             bool flag = callApi(url, JsonConvert.SerializeObject(value), ref status, username, password);
-            Boolresp = JsonConvert.DeserializeObject<SearchReq_Resp>(status);
+            try
+            {
+                Boolresp = JsonConvert.DeserializeObject<SearchReq_Resp>(status);
+            }
+            catch (JsonException)
+            {
+                UploadResponse error = new UploadResponse();
+                error.Error = apiError(status);
+                Boolresp.SearchResponse = new List<UploadResponse>();
+                Boolresp.SearchResponse.Add(error);
+            }
             htInsertLog.Clear();
             htInsertLog.Add("@Id", id);
             htInsertLog.Add("@ResMessage", status);
@@ -62,7 +72,14 @@ namespace BribeNia
             DownloadResp Boolresp = new DownloadResp();
             string status = string.Empty;
             bool flag = callApi(url, JsonConvert.SerializeObject(downloadReq), ref status, username, password);
-            Boolresp = JsonConvert.DeserializeObject<DownloadResp>(status);
+            try
+            {
+                Boolresp = JsonConvert.DeserializeObject<DownloadResp>(status);
+            }
+            catch (JsonException)
+            {
+                Boolresp.Error = apiError(status);
+            }
             htInsertLog.Clear();
             htInsertLog.Add("@Id", id);
             htInsertLog.Add("@ResMessage", status);
@@ -89,7 +106,17 @@ namespace BribeNia
             }
             if (callApiCheck == true)
             {
-                uploadResp = JsonConvert.DeserializeObject<UploadResp>(status);
+                try
+                {
+                    uploadResp = JsonConvert.DeserializeObject<UploadResp>(status);
+                }
+                catch (JsonException)
+                {
+                    UploadResponse error = new UploadResponse();
+                    error.Error = apiError(status);
+                    uploadResp.UploadResponse = new List<UploadResponse>();
+                    uploadResp.UploadResponse.Add(error);
+                }
             }
             else
             {
@@ -107,6 +134,16 @@ namespace BribeNia
                 return UP;
             }
             return uploadResp;
+        }
+
+        // The error that callApi's message stands for when it is not OmniDocs' own JSON answer.
+        public static List<Error_2> apiError(string status)
+        {
+            Error_2 code = new Error_2();
+            code.Description = status;
+            List<Error_2> error1 = new List<Error_2>();
+            error1.Add(code);
+            return error1;
         }
 
         public static bool callApi(string url, string requestXML, ref string responseXML, string username, string password)
