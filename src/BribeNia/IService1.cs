@@ -21,7 +21,7 @@ namespace BribeNia
         DownloadResp downloadRequest(DownloadReq downloadReq);
         [OperationContract]
         [WebInvoke(UriTemplate = "/uploadRequest", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, Method = "POST")]
-        UploadResp uploadRequest(UploadReq downloadReq);
+        UploadResp uploadRequest(UploadReq uploadReq);
     }
 
     public class DataClassParam_2

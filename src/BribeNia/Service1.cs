@@ -32,25 +32,25 @@ namespace BribeNia
             string username = "<USERNAME>";
             string password = "<PASSWORD>";
 
-            SearchReq_Resp Boolresp = new SearchReq_Resp();
+            SearchReq_Resp searchResp = new SearchReq_Resp();
             string status = string.Empty;
             bool flag = callApi(url, JsonConvert.SerializeObject(value), ref status, username, password);
             try
             {
-                Boolresp = JsonConvert.DeserializeObject<SearchReq_Resp>(status);
+                searchResp = JsonConvert.DeserializeObject<SearchReq_Resp>(status);
             }
             catch (JsonException)
             {
                 UploadResponse error = new UploadResponse();
                 error.Error = apiError(status);
-                Boolresp.SearchResponse = new List<UploadResponse>();
-                Boolresp.SearchResponse.Add(error);
+                searchResp.SearchResponse = new List<UploadResponse>();
+                searchResp.SearchResponse.Add(error);
             }
             htInsertLog.Clear();
             htInsertLog.Add("@Id", id);
             htInsertLog.Add("@ResMessage", status);
             dal.execute_sprc("SP_UpdateLogs", htInsertLog);
-            return Boolresp;
+            return searchResp;
         }
 
         public DownloadResp downloadRequest(DownloadReq downloadReq)
@@ -58,7 +58,7 @@ namespace BribeNia
 
             DAL dal = new DAL();
             Hashtable htInsertLog = new Hashtable();
-            string responseMessage = JsonConvert.SerializeObject(downloadReq);
+            string requestMessage = JsonConvert.SerializeObject(downloadReq);
             htInsertLog.Clear();
             htInsertLog.Add("@RequestUri", "https://esb.example/OmniDocs/Service1.svc/downloadRequest");
             htInsertLog.Add("@RequestMessage", JsonConvert.SerializeObject(downloadReq));
@@ -69,22 +69,22 @@ namespace BribeNia
             string username = "<USERNAME>";
             string password = "<PASSWORD>";
 
-            DownloadResp Boolresp = new DownloadResp();
+            DownloadResp downloadResp = new DownloadResp();
             string status = string.Empty;
             bool flag = callApi(url, JsonConvert.SerializeObject(downloadReq), ref status, username, password);
             try
             {
-                Boolresp = JsonConvert.DeserializeObject<DownloadResp>(status);
+                downloadResp = JsonConvert.DeserializeObject<DownloadResp>(status);
             }
             catch (JsonException)
             {
-                Boolresp.Error = apiError(status);
+                downloadResp.Error = apiError(status);
             }
             htInsertLog.Clear();
             htInsertLog.Add("@Id", id);
             htInsertLog.Add("@ResMessage", status);
             dal.execute_sprc("SP_UpdateLogs", htInsertLog);
-            return Boolresp;
+            return downloadResp;
         }
 
         public UploadResp uploadRequest(UploadReq uploadReq)
@@ -97,12 +97,12 @@ namespace BribeNia
 
             UploadResp uploadResp = new UploadResp();
             string status = string.Empty;
-            string responseMessage = JsonConvert.SerializeObject(uploadReq);
+            string requestMessage = JsonConvert.SerializeObject(uploadReq);
             bool callApiCheck = false;
             if (!string.IsNullOrEmpty(uploadReq.UploadRequest[0].ByteArray))
             {
                 callApiCheck = true;
-                bool flag = callApi(url, responseMessage, ref status, username, password);
+                bool flag = callApi(url, requestMessage, ref status, username, password);
             }
             if (callApiCheck == true)
             {
