@@ -146,7 +146,7 @@ namespace BribeNia
             return error1;
         }
 
-        public static bool callApi(string url, string requestXML, ref string responseXML, string username, string password)
+        public static bool callApi(string url, string requestJson, ref string responseJson, string username, string password)
         {
             // this will give you TLS protocol version 1.2
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -157,9 +157,8 @@ namespace BribeNia
                 httpWebRequest.Proxy = null;
                 httpWebRequest.ProtocolVersion = HttpVersion.Version11;
                 httpWebRequest.ContentType = "application/json";
-                string str = requestXML;
-                byte[] bytes2 = Encoding.UTF8.GetBytes(str);
-                httpWebRequest.ContentLength = (long)bytes2.Length;
+                byte[] bytes = Encoding.UTF8.GetBytes(requestJson);
+                httpWebRequest.ContentLength = bytes.Length;
                 httpWebRequest.Timeout = (300 * 1000);
                 httpWebRequest.Headers.Add("USERNAME", username);
                 httpWebRequest.Headers.Add("PASSWORD", password);
@@ -167,14 +166,13 @@ namespace BribeNia
                 {
                     if (requestStream == null)
                         return false;
-                    requestStream.Write(bytes2, 0, bytes2.Length);
+                    requestStream.Write(bytes, 0, bytes.Length);
                 }
                 using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
                 {
                     using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8))
                     {
-                        string end = streamReader.ReadToEnd();
-                        responseXML = end;
+                        responseJson = streamReader.ReadToEnd();
                     }
                 }
                 return true;
@@ -185,20 +183,19 @@ namespace BribeNia
                 {
                     using (StreamReader streamReader = new StreamReader(ex.Response.GetResponseStream(), Encoding.UTF8))
                     {
-                        string end = streamReader.ReadToEnd();
-                        responseXML = end;
+                        responseJson = streamReader.ReadToEnd();
                     }
                 }
                 else
                 {
-                    responseXML = (ex.InnerException ?? ex).Message;
+                    responseJson = (ex.InnerException ?? ex).Message;
                 }
                 return false;
             }
             catch (Exception ex)
             {
 
-                responseXML = (ex.InnerException ?? ex).Message;
+                responseJson = (ex.InnerException ?? ex).Message;
                 return false;
             }
         }
